@@ -1,6 +1,6 @@
 // A plain in-memory stand-in for SharePoint, the host program that loads the web part.
 // SharePoint is not to be had here and is not rebuilt: this holds only the members that
-// FlashWebpart calls, plus the adders its host (the example and the tests) needs to fill it.
+// FlashWebpart calls, plus the adders its host (the example and the tests) needs to fill it and the count of open webs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,13 +31,26 @@ namespace Microsoft.SharePoint
     public class SPSite
     {
         private readonly Dictionary<string, SPWeb> webs = new Dictionary<string, SPWeb>(StringComparer.OrdinalIgnoreCase);
+        internal int openWebs;
 
+        /// <summary>
+        /// Opens a new SPWeb on the web at that URL; the caller disposes it.
+        /// </summary>
         public SPWeb OpenWeb(string url)
         {
             SPWeb oWeb;
             if (!webs.TryGetValue(url.Trim('/'), out oWeb))
                 throw new FileNotFoundException("There is no Web named \"" + url + "\".");
-            return oWeb;
+            openWebs++;
+            return new SPWeb(oWeb.Lists, this);
+        }
+
+        /// <summary>
+        /// How many webs that OpenWeb opened are not disposed yet.
+        /// </summary>
+        public int OpenWebCount
+        {
+            get { return openWebs; }
         }
 
         /// <summary>
@@ -51,9 +64,26 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWeb
+    public class SPWeb : IDisposable
     {
-        private readonly SPListCollection lists = new SPListCollection();
+        private readonly SPListCollection lists;
+        private SPSite openedBy;
+
+        public SPWeb() : this(new SPListCollection(), null)
+        {
+        }
+
+        internal SPWeb(SPListCollection lists, SPSite openedBy)
+        {
+            this.lists = lists;
+            this.openedBy = openedBy;
+        }
+
+        public void Dispose()
+        {
+            if (openedBy != null) openedBy.openWebs--;
+            openedBy = null;
+        }
 
         public SPListCollection Lists
         {

@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using FlashWebpart.Example;
+using Microsoft.SharePoint;
 using Xunit;
 
 namespace FlashWebpart.Tests
@@ -58,6 +59,7 @@ namespace FlashWebpart.Tests
         public void ShowsARandomMovieOfTheList(string site, string list, string view, string movies)
         {
             Assert.Contains(MovieOf(Program.Render(Part(site, list, view, ""))), movies.Split(' '));
+            Assert.Equal(0, SPContext.Current.Site.OpenWebCount);
         }
 
         [Fact]

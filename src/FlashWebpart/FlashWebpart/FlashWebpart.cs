@@ -274,6 +274,10 @@ namespace FlashWebpart
                 {
                     lit += "<br>Site not found:" + HttpUtility.HtmlEncode(_SiteName);
                 }
+                finally
+                {
+                    if (oWeb != null && !string.IsNullOrEmpty(_SiteName)) oWeb.Dispose();
+                }
             }//for site rotator
 
 
