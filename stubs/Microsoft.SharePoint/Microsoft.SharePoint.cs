@@ -31,7 +31,6 @@ namespace Microsoft.SharePoint
     public class SPSite
     {
         private readonly Dictionary<string, SPWeb> webs = new Dictionary<string, SPWeb>(StringComparer.OrdinalIgnoreCase);
-        internal int openWebs;
 
         /// <summary>
         /// Opens a new SPWeb on the web at that URL; the caller disposes it.
@@ -41,17 +40,14 @@ namespace Microsoft.SharePoint
             SPWeb oWeb;
             if (!webs.TryGetValue(url.Trim('/'), out oWeb))
                 throw new FileNotFoundException("There is no Web named \"" + url + "\".");
-            openWebs++;
+            OpenWebCount++;
             return new SPWeb(oWeb.Lists, this);
         }
 
         /// <summary>
         /// How many webs that OpenWeb opened are not disposed yet.
         /// </summary>
-        public int OpenWebCount
-        {
-            get { return openWebs; }
-        }
+        public int OpenWebCount { get; internal set; }
 
         /// <summary>
         /// Returns the web at that URL, adding it when it is not there yet.
@@ -81,7 +77,7 @@ namespace Microsoft.SharePoint
 
         public void Dispose()
         {
-            if (openedBy != null) openedBy.openWebs--;
+            if (openedBy != null) openedBy.OpenWebCount--;
             openedBy = null;
         }
 
