@@ -126,8 +126,7 @@ namespace FlashWebpart
             oEP.ID = this.ID + "_editorPart";
             oELs.Add(oEP);
 
-            EditorPartCollection oEPC = new EditorPartCollection(oELs);
-            return oEPC;
+            return new EditorPartCollection(oELs);
         }
 
         private void ReceiveField(Object objField)
